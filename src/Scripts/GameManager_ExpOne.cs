@@ -92,6 +92,9 @@ public class GameManager_ExpOne : MonoBehaviour
 
     void FixedUpdate()
     {
+        if (gameOn && targetObject.GetComponent<TargetMovement_Controller>().inContainmentArea)
+            StartCoroutine(RunGameOverSequnce());
+
         if (recordDataOn)
         {
                 DataRecorder dataRecorderScript = GetComponent<DataRecorder>();
