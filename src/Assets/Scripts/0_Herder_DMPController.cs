@@ -77,7 +77,7 @@ public class Herder_DMPController : MonoBehaviour
         float pOki;
         Vector3 Cvector = Vector3.zero;
 
-        for (int i = 0; i < trObstacles.Length - 1; i++)
+        for (int i = 0; i < trObstacles.Length; i++)
         {
             Okvector = trObstacles[i].position - tr.position;
             pkh = (Mathf.PI / 180f) * Vector3.SignedAngle(Okvector, transform.forward, Vector3.up);
