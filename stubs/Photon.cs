@@ -35,7 +35,7 @@ namespace Photon.Realtime
 
 namespace Photon.Pun
 {
-    public enum RpcTarget { All, Others, MasterClient }
+    public enum RpcTarget { All }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class PunRPC : Attribute { }
@@ -45,7 +45,6 @@ namespace Photon.Pun
         // only this client runs here: the call reaches its own [PunRPC] method of that name
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
-            if (target == RpcTarget.Others || (target == RpcTarget.MasterClient && !PhotonNetwork.IsMasterClient)) return;
             foreach (MonoBehaviour script in gameObject.components.OfType<MonoBehaviour>())
             {
                 MethodInfo method = script.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
@@ -67,7 +66,6 @@ namespace Photon.Pun
         public virtual void OnConnectedToMaster() { }
         public virtual void OnJoinedRoom() { }
         public virtual void OnJoinRoomFailed(short returnCode, string message) { }
-        public virtual void OnPlayerEnteredRoom(Player newPlayer) { }
         public virtual void OnPlayerLeftRoom(Player otherPlayer) { }
         public virtual void OnMasterClientSwitched(Player newMasterClient) { }
     }
@@ -133,7 +131,6 @@ namespace Photon.Pun
             if (!rooms.TryGetValue(roomName, out Room room)) rooms[roomName] = room = new Room { Name = roomName, MaxPlayers = 10 };
             Player player = new Player { NickName = nickName };
             Enter(room, player);
-            if (room == CurrentRoom) Reply(c => c.OnPlayerEnteredRoom(player));
             return player;
         }
 

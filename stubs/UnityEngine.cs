@@ -82,7 +82,6 @@ namespace UnityEngine
         internal static int levelLoadFrame;
         public static float fixedDeltaTime => 0.02f;
         public static float deltaTime => fixedDeltaTime;
-        public static float time => frameCount * fixedDeltaTime;
         public static float timeSinceLevelLoad => (frameCount - levelLoadFrame) * fixedDeltaTime;
     }
 

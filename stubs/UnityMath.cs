@@ -51,7 +51,6 @@ namespace UnityEngine
         public float this[int i] => i == 0 ? x : y;
         public float magnitude => Mathf.Sqrt(x * x + y * y);
         public Vector2 normalized => magnitude > 1e-5f ? new Vector2(x / magnitude, y / magnitude) : new Vector2(0f, 0f);
-        public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
     public struct Quaternion

@@ -11,6 +11,7 @@ public class TrialRunner : MonoBehaviour
 
     IEnumerator Start()
     {
+        yield return null; // after the herders' own Start, which turns them off
         iniDataReader reader = GetComponent<iniDataReader>();
         int lastLine = reader.ImportIniData(NetworkManager.instance.iniFileName);
         for (int line = 1; line <= lastLine; line++) // line 0 is the header
