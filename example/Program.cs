@@ -112,7 +112,7 @@ static void Experiment(string scene, string participantId, string keys, float se
     SceneManager.LoadScene(scene);
     dynamic manager = Scenes.experiment;
     Engine.Frame();
-    Scenes.experiment.participantidfield.GetComponent<TMPro.TMP_InputField>().text = participantId;
+    manager.participantidfield.GetComponent<TMPro.TMP_InputField>().text = participantId;
     manager.OnStartButtonClicked();
     foreach (char key in keys.ToUpperInvariant()) Input.keysHeld.Add(Enum.Parse<KeyCode>(key.ToString()));
     Input.mouseX = mouseX;
