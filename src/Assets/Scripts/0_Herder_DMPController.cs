@@ -161,7 +161,7 @@ public class Herder_DMPController : MonoBehaviour
 
     private Transform[] getChildren(GameObject parent)
     {
-        Transform[] all = parent.GetComponentsInChildren<Transform>();
+        Transform[] all = parent.GetComponentsInChildren<Transform>(true);
         Transform[] children = new Transform[parent.transform.childCount];
 
         int childCount = 0;
