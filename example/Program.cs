@@ -1,6 +1,7 @@
 // The example plays the engine's part and the user's: it builds the scenes (Scenes.cs), types, clicks and holds keys,
 // advances frames and prints what the screens and the scene show. Debug.Log lines go to standard error.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Photon.Pun;
@@ -12,11 +13,11 @@ using UnityEngine.UI;
 Scenes.Register();
 string command = args.Length > 0 ? args[0] : "";
 if (command == "experimenter" && args.Length > 2)
-    Experimenter(args[1], args[2], args.Length > 3 ? args[3] : "sample_trials.csv", args.Length > 4 ? float.Parse(args[4]) : 5f);
+    Experimenter(args[1], args[2], args.Length > 3 ? args[3] : "sample_trials.csv", args.Length > 4 ? float.Parse(args[4], CultureInfo.InvariantCulture) : 5f);
 else if (command == "participant" && args.Length > 2)
     Participant(args[1], args[2], args.Length > 3 ? args[3] : null);
 else if ((command == Scenes.ExpOne || command == Scenes.ExpTwo) && args.Length > 3)
-    Experiment(command, args[1], args[2], float.Parse(args[3]), args.Length > 4 ? float.Parse(args[4]) : 0f);
+    Experiment(command, args[1], args[2], float.Parse(args[3], CultureInfo.InvariantCulture), args.Length > 4 ? float.Parse(args[4], CultureInfo.InvariantCulture) : 0f);
 else
 {
     Console.WriteLine("usage: experimenter <name> <room> [<trial file> [<seconds>]]");

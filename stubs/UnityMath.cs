@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's maths (Vector3, Vector2, Quaternion, Mathf): only what the project calls,
 // left-handed and y-up as in Unity, so a positive turn about up takes forward to right.
 using System;
+using System.Globalization;
 
 namespace UnityEngine
 {
@@ -41,7 +42,7 @@ namespace UnityEngine
             return Angle(from, to) * (Dot(axis, Cross(from, to)) < 0f ? -1f : 1f);
         }
 
-        public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
     }
 
     public struct Vector2
@@ -102,7 +103,7 @@ namespace UnityEngine
             return v + q.w * t + Vector3.Cross(u, t);
         }
 
-        public override string ToString() => $"({x:F5}, {y:F5}, {z:F5}, {w:F5})";
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
     }
 
     public static class Mathf

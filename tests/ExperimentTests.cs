@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TMPro;
@@ -35,6 +36,8 @@ public class ExperimentTests
     [InlineData(Scenes.ExpTwo)]
     public void TrialRecordsEachStepAndEndsInTheContainmentArea(string scene)
     {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a decimal comma must not split the columns
         dynamic game = Experiment(scene);
         ClickStart(game);
         Assert.True(game.resetPanel.activeSelf);
@@ -49,6 +52,7 @@ public class ExperimentTests
         Assert.Equal(Header, lines[0]);
         Assert.InRange(lines.Length - 1, 24, 26);
         Assert.All(lines.Skip(1), line => Assert.Equal(20, line.Split(',').Length));
+        CultureInfo.CurrentCulture = culture;
 
         Rigidbody target = game.targetObject;
         target.position = new Vector3(1f, 0.2f, -1f);

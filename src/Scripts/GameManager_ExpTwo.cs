@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine.SceneManagement;
 using System.IO;
 using System;
+using System.Globalization;
 
 public class GameManager_ExpTwo : MonoBehaviour
 {
@@ -287,10 +288,10 @@ public class GameManager_ExpTwo : MonoBehaviour
         string data_P1Pos_P1Heading = "";
 
         string[] _p1posvel = {
-            herderAgent.position.x.ToString(), ",",
-            herderAgent.position.y.ToString(), ",",
-            herderAgent.position.z.ToString(), ",",
-            Mathf.Atan2(herderAgent.forward.z, herderAgent.forward.x).ToString(), ","
+            herderAgent.position.x.ToString(CultureInfo.InvariantCulture), ",",
+            herderAgent.position.y.ToString(CultureInfo.InvariantCulture), ",",
+            herderAgent.position.z.ToString(CultureInfo.InvariantCulture), ",",
+            Mathf.Atan2(herderAgent.forward.z, herderAgent.forward.x).ToString(CultureInfo.InvariantCulture), ","
         };
         
         data_P1Pos_P1Heading = String.Concat(_p1posvel);
@@ -300,21 +301,21 @@ public class GameManager_ExpTwo : MonoBehaviour
         string data_TargetPos_TargetVel;
 
         string[] _targetposvel = {
-            targetObject.position.x.ToString(), ",",
-            targetObject.position.y.ToString(), ",",
-            targetObject.position.z.ToString(), ",",
-            targetObject.GetComponent<Rigidbody>().velocity.x.ToString(), ",",
-            targetObject.GetComponent<Rigidbody>().velocity.y.ToString(), ",",
-            targetObject.GetComponent<Rigidbody>().velocity.z.ToString(), ","
+            targetObject.position.x.ToString(CultureInfo.InvariantCulture), ",",
+            targetObject.position.y.ToString(CultureInfo.InvariantCulture), ",",
+            targetObject.position.z.ToString(CultureInfo.InvariantCulture), ",",
+            targetObject.GetComponent<Rigidbody>().velocity.x.ToString(CultureInfo.InvariantCulture), ",",
+            targetObject.GetComponent<Rigidbody>().velocity.y.ToString(CultureInfo.InvariantCulture), ",",
+            targetObject.GetComponent<Rigidbody>().velocity.z.ToString(CultureInfo.InvariantCulture), ","
         };
         data_TargetPos_TargetVel = String.Concat(_targetposvel);
 
         string data_ContainmentPos;
 
         string[] _targetcontpos = {
-            containmentArea.localPosition.x.ToString(), ",",
-            containmentArea.localPosition.y.ToString(), ",",
-            containmentArea.localPosition.z.ToString(), ","
+            containmentArea.localPosition.x.ToString(CultureInfo.InvariantCulture), ",",
+            containmentArea.localPosition.y.ToString(CultureInfo.InvariantCulture), ",",
+            containmentArea.localPosition.z.ToString(CultureInfo.InvariantCulture), ","
             
         };
         data_ContainmentPos = String.Concat(_targetcontpos);
@@ -322,11 +323,11 @@ public class GameManager_ExpTwo : MonoBehaviour
         string InputString;
         InputString = Input.GetKey(KeyCode.W).ToString() + "," + Input.GetKey(KeyCode.A).ToString() + ","
          + Input.GetKey(KeyCode.S).ToString() + "," + Input.GetKey(KeyCode.D).ToString() + "," + 
-          Input.GetAxis ("Mouse X").ToString() + ",";
+          Input.GetAxis ("Mouse X").ToString(CultureInfo.InvariantCulture) + ",";
 
         string EndString;
 
-        EndString = targetObject.GetComponent<TargetMovement_Controller>().inContainmentArea.ToString() + "," + Time.timeSinceLevelLoad.ToString();
+        EndString = targetObject.GetComponent<TargetMovement_Controller>().inContainmentArea.ToString() + "," + Time.timeSinceLevelLoad.ToString(CultureInfo.InvariantCulture);
         
 
 

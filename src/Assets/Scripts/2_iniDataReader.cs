@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using System.IO;
+using System.Globalization;
 
 public class iniDataReader : MonoBehaviour
 {
@@ -69,9 +70,9 @@ public class iniDataReader : MonoBehaviour
         for(int i = 0; i < trialInfo.num_players; i++)
         {
             iniHerderSettings heder_settings = new iniHerderSettings();
-            heder_settings.xpos = float.Parse(lineContents[contentIndex]);  contentIndex++;
-            heder_settings.zpos = float.Parse(lineContents[contentIndex]); contentIndex++;
-            heder_settings.heading_angle = float.Parse(lineContents[contentIndex]); contentIndex++;
+            heder_settings.xpos = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture);  contentIndex++;
+            heder_settings.zpos = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            heder_settings.heading_angle = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
             herderPlayerSettings.Add(heder_settings);
         }
 
@@ -79,9 +80,9 @@ public class iniDataReader : MonoBehaviour
         for (int i = 0; i < trialInfo.num_herderagents; i++)
         {
             iniHerderSettings heder_settings = new iniHerderSettings();
-            heder_settings.xpos = float.Parse(lineContents[contentIndex]); contentIndex++;
-            heder_settings.zpos = float.Parse(lineContents[contentIndex]); contentIndex++;
-            heder_settings.heading_angle = float.Parse(lineContents[contentIndex]); contentIndex++;
+            heder_settings.xpos = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            heder_settings.zpos = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            heder_settings.heading_angle = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
             herderAgentSettings.Add(heder_settings);
         }
 
@@ -89,8 +90,8 @@ public class iniDataReader : MonoBehaviour
         for (int i = 0; i < trialInfo.num_targets; i++)
         {
             iniTargetSettings target_settings = new iniTargetSettings();
-            target_settings.xpos = float.Parse(lineContents[contentIndex]); contentIndex++;
-            target_settings.zpos = float.Parse(lineContents[contentIndex]); contentIndex++;
+            target_settings.xpos = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            target_settings.zpos = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
             targetSettings.Add(target_settings);
         }
 
@@ -98,30 +99,30 @@ public class iniDataReader : MonoBehaviour
         for (int i = 0; i < trialInfo.num_obstacles; i++)
         {
             iniObstacleSettings obstle_settings = new iniObstacleSettings();
-            obstle_settings.xpos = float.Parse(lineContents[contentIndex]); contentIndex++;
-            obstle_settings.zpos = float.Parse(lineContents[contentIndex]); contentIndex++;
+            obstle_settings.xpos = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            obstle_settings.zpos = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
             obstacleSettings.Add(obstle_settings);
         }
 
         if(trialInfo.num_herderagents > 0) // agent model parameters
         {
             modelSettings = new iniModelSettings();
-            modelSettings.offSet = float.Parse(lineContents[contentIndex]); contentIndex++;
-            modelSettings.stopping_distance = float.Parse(lineContents[contentIndex]); contentIndex++;
-            modelSettings.b = float.Parse(lineContents[contentIndex]); contentIndex++;
-            modelSettings.k_g = float.Parse(lineContents[contentIndex]); contentIndex++;
-            modelSettings.c1_g = float.Parse(lineContents[contentIndex]); contentIndex++;
-            modelSettings.c2_g = float.Parse(lineContents[contentIndex]); contentIndex++;
-            modelSettings.k_t = float.Parse(lineContents[contentIndex]); contentIndex++;
-            modelSettings.c3_t = float.Parse(lineContents[contentIndex]); contentIndex++;
-            modelSettings.c4_t = float.Parse(lineContents[contentIndex]); contentIndex++;
-            modelSettings.c5_t = float.Parse(lineContents[contentIndex]); contentIndex++;
-            modelSettings.k_c = float.Parse(lineContents[contentIndex]); contentIndex++;
-            modelSettings.c6_c = float.Parse(lineContents[contentIndex]); contentIndex++;
-            modelSettings.c7_c = float.Parse(lineContents[contentIndex]); contentIndex++;
-            modelSettings.k_o = float.Parse(lineContents[contentIndex]); contentIndex++;
-            modelSettings.c8_o = float.Parse(lineContents[contentIndex]); contentIndex++;
-            modelSettings.c9_o = float.Parse(lineContents[contentIndex]); contentIndex++;
+            modelSettings.offSet = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            modelSettings.stopping_distance = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            modelSettings.b = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            modelSettings.k_g = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            modelSettings.c1_g = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            modelSettings.c2_g = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            modelSettings.k_t = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            modelSettings.c3_t = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            modelSettings.c4_t = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            modelSettings.c5_t = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            modelSettings.k_c = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            modelSettings.c6_c = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            modelSettings.c7_c = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            modelSettings.k_o = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            modelSettings.c8_o = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
+            modelSettings.c9_o = float.Parse(lineContents[contentIndex], CultureInfo.InvariantCulture); contentIndex++;
 
         }
         Debug.Log("ini data line read - number of data fields = " + contentIndex);
