@@ -25,7 +25,7 @@ public class Herder_Head_DMPController : MonoBehaviour
         }
 
         float psigmagj = Vector3.SignedAngle(currentTargetObject.position - transform.position, transform.forward, Vector3.up);
-        float delta = transform.eulerAngles.y-psigmagj;
+        float delta = Vector3.SignedAngle(currentTargetObject.position - transform.position, playerCamera.transform.forward, Vector3.up);
 
         Debug.Log(psigmagj.ToString() + "  "+delta.ToString());
 
@@ -36,7 +36,7 @@ public class Herder_Head_DMPController : MonoBehaviour
         Quaternion newHeadRotation = Quaternion.Euler(new Vector3(0f, aDx, 0f));
         Debug.Log(newHeadRotation);
 
-        playerCamera.transform.localRotation = newHeadRotation;
+        playerCamera.transform.localRotation *= newHeadRotation;
 
     }
 }
