@@ -134,6 +134,8 @@ public class MenuTests
     {
         MenuController menu = Menu();
         LogIn(menu, "Alice", "play-room");
+        PhotonNetwork.RemoteLeave(PhotonNetwork.RemoteJoin("play-room", "Carol")); // the lobby updates again
+        Engine.Run(0.04f);
         menu.OnPlayGameButton();
         Assert.Equal("sessionAlice_", NetworkManager.instance.sessionString);
         Assert.Equal("sample_trials.csv", NetworkManager.instance.iniFileName);

@@ -114,6 +114,7 @@ public class MenuController : MonoBehaviourPunCallbacks
     {
         experimenterNameText.text = "";
         playerListText.text = "";
+        sessionText = "session";
         foreach (KeyValuePair<int, Player> player  in PhotonNetwork.CurrentRoom.Players)
         {
             if (player.Value.IsMasterClient == true)
