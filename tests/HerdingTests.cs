@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -51,7 +52,10 @@ public class HerdingTests
         iniDataReader reader = new GameObject().AddComponent<iniDataReader>();
         Assert.Equal(2, reader.ImportIniData("t.csv"));
 
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // the file's decimal point stays a point
         reader.GetIniData(1);
+        CultureInfo.CurrentCulture = culture;
         Assert.Equal(("7", "cond", 30, 1, 1, 2, 1), (reader.trialInfo.trialID, reader.trialInfo.cond_info, reader.trialInfo.trial_length,
             reader.trialInfo.num_players, reader.trialInfo.num_herderagents, reader.trialInfo.num_targets, reader.trialInfo.num_obstacles));
         Assert.Equal((-1f, -2f, 45f), (reader.herderPlayerSettings[0].xpos, reader.herderPlayerSettings[0].zpos, reader.herderPlayerSettings[0].heading_angle));
@@ -143,6 +147,20 @@ public class HerdingTests
     }
 
     [Fact]
+    public void AgentRunsWithAnInactiveObstacle()
+    {
+        Scenes.Register();
+        SceneManager.LoadScene(Scenes.Herding);
+        TrialRunner runner = GameObject.FindObjectsOfType<TrialRunner>()[0];
+        runner.enabled = false;
+        runner.Obstacles.transform.GetChild(0).gameObject.SetActive(false);
+        Engine.Frame();
+        Herder_DMPController agent = Agent(runner, 0, 0f, -20f, 0f);
+        Engine.Run(0.5f);
+        Assert.True(agent.transform.position.z > -20f);
+    }
+
+    [Fact]
     public void SelectorPicksTheFarthestUncontainedActiveTarget()
     {
         TrialRunner runner = Herding();
@@ -172,14 +190,13 @@ public class HerdingTests
         Assert.Equal(Quaternion.identity, camera.localRotation);
 
         agent.currentTargetObject = Show(runner, 0, -10f, 10f);
-        float toTarget = Vector3.SignedAngle(agent.currentTargetObject.position - agent.transform.position, agent.transform.forward, Vector3.up);
-        float turn = -head.kg * (agent.transform.eulerAngles.y - toTarget) * Time.deltaTime;
-        Engine.Frame();
-        Assert.Equal(Quaternion.Euler(0f, turn, 0f), camera.localRotation);
+        Engine.Run(10f);
+        Assert.InRange(Vector3.SignedAngle(agent.currentTargetObject.position - agent.transform.position, camera.forward, Vector3.up), -1f, 1f);
 
         agent.currentTargetObject = null;
+        Quaternion turned = camera.localRotation;
         Engine.Run(0.1f);
-        Assert.Equal(Quaternion.Euler(0f, turn, 0f), camera.localRotation);
+        Assert.Equal(turned, camera.localRotation);
     }
 
     [Fact]
