@@ -9,12 +9,13 @@ using Xunit;
 public class HerdingTests
 {
     // the herding scene with its trial start held back, so each test sets the herd itself
-    static TrialRunner Herding()
+    static TrialRunner Herding(Action<TrialRunner> beforeStart = null)
     {
         Scenes.Register();
         SceneManager.LoadScene(Scenes.Herding);
         TrialRunner runner = GameObject.FindObjectsOfType<TrialRunner>()[0];
         runner.enabled = false;
+        beforeStart?.Invoke(runner);
         Engine.Frame();
         runner.herdFunctions.DisplayAllAnimals(false);
         return runner;
@@ -149,12 +150,7 @@ public class HerdingTests
     [Fact]
     public void AgentRunsWithAnInactiveObstacle()
     {
-        Scenes.Register();
-        SceneManager.LoadScene(Scenes.Herding);
-        TrialRunner runner = GameObject.FindObjectsOfType<TrialRunner>()[0];
-        runner.enabled = false;
-        runner.Obstacles.transform.GetChild(0).gameObject.SetActive(false);
-        Engine.Frame();
+        TrialRunner runner = Herding(r => r.Obstacles.transform.GetChild(0).gameObject.SetActive(false));
         Herder_DMPController agent = Agent(runner, 0, 0f, -20f, 0f);
         Engine.Run(0.5f);
         Assert.True(agent.transform.position.z > -20f);
