@@ -68,7 +68,7 @@ public class Herder_DMPController : MonoBehaviour
 
         // Calculate heading and needed turn
         Vector3 Gvector = gLoc - tr.position; // vector to goal
-        float pSij = (Mathf.PI / 180f) * Vector3.SignedAngle(Gvector, transform.forward, Vector3.up);
+        float pSij = Mathf.Deg2Rad * Vector3.SignedAngle(Gvector, transform.forward, Vector3.up);
 
         // Avoid Obstacles
         float pgk = 0;
@@ -80,12 +80,12 @@ public class Herder_DMPController : MonoBehaviour
         for (int i = 0; i < trObstacles.Length; i++)
         {
             Okvector = trObstacles[i].position - tr.position;
-            pkh = (Mathf.PI / 180f) * Vector3.SignedAngle(Okvector, transform.forward, Vector3.up);
+            pkh = Mathf.Deg2Rad * Vector3.SignedAngle(Okvector, transform.forward, Vector3.up);
             pgk += modelSettings.k_o * pkh * Mathf.Exp(-modelSettings.c8_o * Mathf.Abs(pkh)) * Mathf.Exp(-modelSettings.c9_o * Okvector.magnitude);
         }
 
         Cvector = -tr.position; // origin
-        pOki = (Mathf.PI / 180f) * Vector3.SignedAngle(Cvector, transform.forward, Vector3.up);
+        pOki = Mathf.Deg2Rad * Vector3.SignedAngle(Cvector, transform.forward, Vector3.up);
         pgk += modelSettings.k_c * pOki * Mathf.Exp(-modelSettings.c6_c * Mathf.Abs(pOki)) * Mathf.Exp(-modelSettings.c7_c * Cvector.magnitude);
 
         // pull to target objects
@@ -95,7 +95,7 @@ public class Herder_DMPController : MonoBehaviour
             for (int i = 0; i < targetObjects.Length; i++)
             {
                 Vector3 Ovector = targetObjects[i].position - tr.position;
-                pkh = (Mathf.PI / 180f) * Vector3.SignedAngle(Ovector, transform.forward, Vector3.up);
+                pkh = Mathf.Deg2Rad * Vector3.SignedAngle(Ovector, transform.forward, Vector3.up);
                 pgk += modelSettings.k_t * pkh * Mathf.Exp(-modelSettings.c3_t * Mathf.Abs(pkh)) * Mathf.Exp(-modelSettings.c4_t * Ovector.magnitude) * switching_function();
             }
 
