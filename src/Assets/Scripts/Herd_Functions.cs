@@ -96,8 +96,8 @@ public class Herd_Functions : MonoBehaviour
             while(tryPos)
             {
                 Vector3 candidatePostion = new Vector3(Random.Range(minPosition.x, maxPosition.x), animal.transform.position.y, Random.Range(minPosition.z, maxPosition.z));
-                Collider[] num_colliders = Physics.OverlapSphere(candidatePostion, minInteranimalDistance, animal_layer);
-                if (num_colliders.Length == 0)
+                Collider[] withinRange_animals = Physics.OverlapSphere(candidatePostion, minInteranimalDistance, animal_layer);
+                if (withinRange_animals.Length == 0)
                 {
                     animal.velocity = Vector3.zero;
                     animal.angularVelocity = Vector3.zero;
@@ -124,7 +124,7 @@ public class Herd_Functions : MonoBehaviour
             }
         }
 
-        herdCOM /= (float)active_animals;
+        herdCOM /= active_animals;
 
         return herdCOM;
     }
