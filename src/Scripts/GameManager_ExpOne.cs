@@ -287,14 +287,14 @@ public class GameManager_ExpOne : MonoBehaviour
 
         string data_P1Pos_P1Heading = "";
 
-        string[] _p1posvel = {
+        string[] _p1posheading = {
             herderAgent.position.x.ToString(CultureInfo.InvariantCulture), ",",
             herderAgent.position.y.ToString(CultureInfo.InvariantCulture), ",",
             herderAgent.position.z.ToString(CultureInfo.InvariantCulture), ",",
             Mathf.Atan2(herderAgent.forward.z, herderAgent.forward.x).ToString(CultureInfo.InvariantCulture), ","
         };
         
-        data_P1Pos_P1Heading = String.Concat(_p1posvel);
+        data_P1Pos_P1Heading = String.Concat(_p1posheading);
 
 
         //target object position and velocity, goal region location, and input from subject
